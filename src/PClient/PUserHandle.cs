@@ -43,11 +43,11 @@ namespace PClient
 
 		public PUser user;
 		
-		private UserHandleType currentType;
+		private UserHandleType currentType = UserHandleType.None;
 
 		private UserHandlePair currentPair;
 
-		private UserHandleType nextType;
+		private UserHandleType nextType = UserHandleType.None;
 
 		private UserHandlePair nextPair;
 
@@ -179,7 +179,7 @@ namespace PClient
 		            return;
 		        }
 
-				currentType = UserHandleType.None;
+				CurrentType = UserHandleType.None;
 				
 		        if (callback != null) {
 					callback(t.Result);

@@ -1,0 +1,9 @@
+namespace PClient
+{
+	/// <summary>
+	/// Leaderboard.
+	/// </summary>
+	public class Leaderboard
+	{
+	}
+}

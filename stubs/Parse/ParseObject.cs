@@ -102,6 +102,11 @@ namespace Parse
             return this;
         }
 
+        internal static ParseObject FromRow(string className, Dictionary<string, object> row)
+        {
+            return Create(className, (string)row["objectId"]).Read(row);
+        }
+
         internal static ParseObject Create(string className, string objectId)
         {
             ParseObject po = className == ParseUser.UserClassName ? new ParseUser() : new ParseObject(className);

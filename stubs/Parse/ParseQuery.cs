@@ -80,7 +80,7 @@ namespace Parse
         public Task<IEnumerable<T>> FindAsync(CancellationToken cancellationToken)
         {
             return ParseServer.Run<IEnumerable<T>>(server => Matches(server).Skip(skip).Take(limit)
-                .Select(row => (T)ParseObject.Create(className, (string)row["objectId"]).Read(row)).ToList(), cancellationToken);
+                .Select(row => (T)ParseObject.FromRow(className, row)).ToList(), cancellationToken);
         }
 
         public Task<int> CountAsync()

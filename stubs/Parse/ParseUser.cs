@@ -70,7 +70,7 @@ namespace Parse
             {
                 var row = server.Rows(UserClassName).Find(r => username.Equals(r["username"]) && password.Equals(r["password"]))
                     ?? throw new InvalidOperationException("Unknown user name or wrong password.");
-                return currentUser = (ParseUser)Create(UserClassName, (string)row["objectId"]).Read(row);
+                return currentUser = (ParseUser)FromRow(UserClassName, row);
             }, cancellationToken);
         }
 

@@ -22,6 +22,7 @@ public class WatchFreeViewSystem
             if (_instance == null)
             {
                 _instance = new WatchFreeViewSystem();
+                _instance.Awake();
             }
             return _instance;
         }
@@ -43,27 +44,29 @@ public class WatchFreeViewSystem
     public void SetFreeTime(int id)
     {
         NextFreeDTimes[id] = DateTime.Now.AddSeconds(180.0);
-        NextFreeTimeStrs[id] = NextFreeDTimes[id].ToString();
+        string[] strs = NextFreeTimeStrs;
+        strs[id] = NextFreeDTimes[id].ToString();
+        NextFreeTimeStrs = strs;
     }
 
     /// <summary>
-    /// A key that was never saved reads back as the current UTC time.
+    /// A key that was never saved reads back as the current local time, as DateTime.Now compares it.
     /// </summary>
     string[] NextFreeTimeStrs
     {
         get
         {
             return new string[] { 
-            PlayerPrefs.GetString(prefsKeys[0], DateTime.UtcNow.ToString()),
-            PlayerPrefs.GetString(prefsKeys[1],DateTime.UtcNow.ToString()),
-            PlayerPrefs.GetString(prefsKeys[2],DateTime.UtcNow.ToString())
+            PlayerPrefs.GetString(prefsKeys[0], DateTime.Now.ToString()),
+            PlayerPrefs.GetString(prefsKeys[1],DateTime.Now.ToString()),
+            PlayerPrefs.GetString(prefsKeys[2],DateTime.Now.ToString())
             };
         }
         set
         {
-            PlayerPrefs.SetString(prefsKeys[0], DateTime.UtcNow.ToString());
-            PlayerPrefs.SetString(prefsKeys[1], DateTime.UtcNow.ToString());
-            PlayerPrefs.SetString(prefsKeys[2], DateTime.UtcNow.ToString());
+            PlayerPrefs.SetString(prefsKeys[0], value[0]);
+            PlayerPrefs.SetString(prefsKeys[1], value[1]);
+            PlayerPrefs.SetString(prefsKeys[2], value[2]);
         }
     }
 

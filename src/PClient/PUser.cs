@@ -146,6 +146,14 @@ namespace PClient
 		    source = new CancellationTokenSource();
 			return ParseUser.Query.WhereEqualTo ("UID", uid).FindAsync(source.Token).ContinueWith (t => {
 				source = null;
+				if (t.IsFaulted)
+				{
+					return TaskResult.IsFaulted;
+				}
+				if (t.IsCanceled)
+				{
+					return TaskResult.IsCanceled;
+				}
 
 				if (t.IsCompleted && !t.IsFaulted && !t.IsCanceled)
 				{
@@ -177,7 +185,7 @@ namespace PClient
 		/// <param name="value">Value.</param>
 		public Task<TaskResult> ResetUserField(string key,string value)
 		{
-			if (string.IsNullOrEmpty(value) || ParseUser.CurrentUser == null || !ParseUser.CurrentUser.IsAuthenticated || ParseUser.CurrentUser[key].Equals(value)) {
+			if (string.IsNullOrEmpty(value) || ParseUser.CurrentUser == null || !ParseUser.CurrentUser.IsAuthenticated || (ParseUser.CurrentUser.ContainsKey(key) && value.Equals(ParseUser.CurrentUser[key]))) {
 				return Task.FromResult(TaskResult.IsFaulted);;
 			}
 			
@@ -205,6 +213,9 @@ namespace PClient
 		/// <returns>The async.</returns>
 		public Task<TaskResult> FetchAsync()
 		{
+			if (ParseUser.CurrentUser == null) {
+				return Task.FromResult(TaskResult.IsFaulted);
+			}
 			source = new CancellationTokenSource();
 			return ParseUser.CurrentUser.FetchAsync(source.Token).ContinueWith (t => {
 				source = null;

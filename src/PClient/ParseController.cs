@@ -99,11 +99,17 @@ namespace PClient
 				puserHandle.Handle(PUserHandle.UserHandleType.Query, null, null, 
 				delegate(TaskResult t)
 				{
+					// Each device signs up with a random password of its own; an account made before that has none saved and keeps 123456.
 					if (t == TaskResult.IsSucceed) {// Has registed
-						puserHandle.Handle(PUserHandle.UserHandleType.Loggin, puserHandle.user.user.Username, "123456");
+						puserHandle.Handle(PUserHandle.UserHandleType.Loggin, puserHandle.user.user.Username, PlayerPrefs.GetString("ParsePassword", "123456"), OnInitFailed);
 					}
-					else {// Never Registed
-						puserHandle.Handle(PUserHandle.UserHandleType.Register, puserHandle.user.RandomName(), "123456");
+					else if (t == TaskResult.None) {// Never Registed
+						string password = Guid.NewGuid().ToString("N");
+						PlayerPrefs.SetString("ParsePassword", password);
+						puserHandle.Handle(PUserHandle.UserHandleType.Register, puserHandle.user.RandomName(), password, OnInitFailed);
+					}
+					else {
+						OnInitFailed(t);
 					}
 				
 				});
@@ -147,6 +153,17 @@ namespace PClient
 			duration = 60.0f;
 		}
 
+		/// <summary>
+		/// Ends an init whose query, log-in or sign-up failed; Update tries again after duration.
+		/// </summary>
+		private void OnInitFailed(TaskResult t)
+		{
+			if (t != TaskResult.IsSucceed) {
+				isInIniting = false;
+				time = RealTimeTracker.time + duration;
+			}
+		}
+
         public void OnGetCountryCode(string countryCode)
         {
             Debug.Log("OnGetCountryCode");
@@ -171,16 +188,16 @@ namespace PClient
 			right = 0;
             weekLeaderboard.InitAfterLoggon().ContinueWith(t => {
 				if (t.Result) {
-					right ++;
+					Interlocked.Increment(ref right);
 				}
-				sum ++;
+				Interlocked.Increment(ref sum);
 				});
 			
 			raceLeaderboard.InitAfterLoggon().ContinueWith( t=> {
 				if(t.Result) {
-					right ++;
+					Interlocked.Increment(ref right);
 				}
-				sum ++;
+				Interlocked.Increment(ref sum);
 				});
         }
 

@@ -69,7 +69,8 @@ namespace PClient
 								if (preString.Equals(info)) 
 								{
 									tempObject = parseObjects[preString];
-									if (tempObject.Get<int>("Score") < po.Get<int>("Score"))
+									// Keep the better row: the higher week score, the lower race score (GetMyCount ranks lower first).
+									if (type == LeaderboardType.Week ? tempObject.Get<int>("Score") < po.Get<int>("Score") : tempObject.Get<int>("Score") > po.Get<int>("Score"))
 									{
 										parseObjects[preString] = po;
 	                                    // delete old data async

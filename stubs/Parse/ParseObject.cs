@@ -29,6 +29,11 @@ namespace Parse
             set { data[key] = value; }
         }
 
+        public bool ContainsKey(string key)
+        {
+            return data.ContainsKey(key);
+        }
+
         public DateTime? UpdatedAt { get; private set; }
 
         public T Get<T>(string key)

@@ -154,5 +154,10 @@ public class GameTests
         Assert.False(system.IsCoolingDownOver(1));
         Assert.Contains(system.GetCoolingDownTime(1), new[] { "03:00", "02:59" });
         Assert.True(system.IsCoolingDownOver(2));
+
+        // A new launch reads the saved cool-down back.
+        typeof(WatchFreeViewSystem).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Assert.False(WatchFreeViewSystem.Instance.IsCoolingDownOver(1));
+        Assert.True(WatchFreeViewSystem.Instance.IsCoolingDownOver(2));
     }
 }

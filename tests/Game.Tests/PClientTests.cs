@@ -79,10 +79,12 @@ public class PClientTests
         Assert.Equal(CountryCode.Instance.Country_Code, stored["Country"]);
         foreach (string money in new[] { "Gold", "Sliver", "Copper" })
             Assert.Equal(0, stored[money]);
+        // The password is the device's own, not one that every player shares.
+        Assert.True(ParseUser.LogInAsync(stored.Username, "123456", CancellationToken.None).ContinueWith(t => t.IsFaulted).Result);
     }
 
     [Fact]
-    public void LaterLaunchLogsInByDeviceAndKeepsTheHigherOfTwoRows()
+    public void LaterLaunchLogsInByDeviceAndKeepsTheBetterOfTwoRows()
     {
         ParseController first = Inited();
         string app = first.appId, name = ParseUser.CurrentUser.Username, week = ServerTime.Instance.WeekString;
@@ -110,8 +112,14 @@ public class PClientTests
         Frames(later, () => later.HasInited);
         Assert.Equal(name, ParseUser.CurrentUser.Username);
         Assert.Equal(new[] { 9 }, later.GetLeaderboardData(LeaderboardType.Week, 1, 10, false, new CancellationTokenSource()).Result.Select(po => po.Get<int>("Score")));
-        Assert.Equal(30, later.GetLeaderboardMyScore(1));
+        Assert.Equal(20, later.GetLeaderboardMyScore(1));
         Assert.Equal(1, later.GetLeaderboardTotalCount(1).Result);
+
+        // A newer account of this device whose password this install doesn't hold: the log-in fails and Init ends.
+        new ParseUser { Username = "Other", Password = "other", ["UID"] = ParseConfig.Instance.GetUID() }.SignUpAsync(CancellationToken.None).Wait();
+        ParseController refused = Launch(app);
+        Frames(refused, () => refused.CanInit());
+        Assert.Null(ParseUser.CurrentUser);
     }
 
     [Fact]
@@ -165,12 +173,13 @@ public class PClientTests
         handleAndWait(PUserHandle.UserHandleType.Reset, "Country", "DE");
         Assert.Equal("DE", StoredUser()["Country"]);
         handleAndWait(PUserHandle.UserHandleType.Reset, "Country", "DE");
+        handleAndWait(PUserHandle.UserHandleType.Reset, "Nickname", "Bob");
         ParseUser stored = StoredUser();
         stored["Gold"] = 7;
         stored.SaveAsync().Wait();
         handleAndWait(PUserHandle.UserHandleType.Fetch, null, null);
         Assert.Equal(7, ParseUser.CurrentUser["Gold"]);
-        Assert.Equal(new[] { "Loggin IsFaulted", "Loggin IsFaulted", "Reset IsSucceed", "Reset IsFaulted", "Fetch IsSucceed" }, results);
+        Assert.Equal(new[] { "Loggin IsFaulted", "Loggin IsFaulted", "Reset IsSucceed", "Reset IsFaulted", "Reset IsSucceed", "Fetch IsSucceed" }, results);
 
         results.Clear();
         lock (ParseServer.Current)
@@ -183,6 +192,8 @@ public class PClientTests
 
         handle.user.LogOut();
         Assert.False(handle.HasLoggin);
+        handleAndWait(PUserHandle.UserHandleType.Fetch, null, null);
+        Assert.Equal("Fetch IsFaulted", results.Last());
     }
 
     [Fact]

@@ -146,14 +146,6 @@ namespace PClient
 		    source = new CancellationTokenSource();
 			return ParseUser.Query.WhereEqualTo ("UID", uid).FindAsync(source.Token).ContinueWith (t => {
 				source = null;
-				if (t.IsFaulted)
-				{
-					return TaskResult.IsFaulted;
-				}
-				if (t.IsCanceled)
-				{
-					return TaskResult.IsCanceled;
-				}
 
 				if (t.IsCompleted && !t.IsFaulted && !t.IsCanceled)
 				{
@@ -171,6 +163,9 @@ namespace PClient
 					
 					// It shouldn't exist datas more than one user.
 					user = tmpUser;
+				}
+				else {
+					return t.IsCanceled ? TaskResult.IsCanceled : TaskResult.IsFaulted;
 				}
 
 				HasRegister = user == null ? false : true;

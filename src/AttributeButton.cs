@@ -87,14 +87,14 @@ public class AttributeButton : MonoBehaviour, IPurchase
 
     private void OnBuy()
     {
-        Upgrade price = Upgrades.upgrades[GameDataInfo.Instance.ConvertAttributeTypeToPropType(type)];
+        Upgrade upgrade = Upgrades.upgrades[GameDataInfo.Instance.ConvertAttributeTypeToPropType(type)];
         int curTokenAmount = GameDataInfo.Instance.GetAttributeTokenAmount(type);
-        int price2 = price.getPrice(current);
+        int price = upgrade.getPrice(current);
         // Label reads owned over needed, for example "3/5".
-        this.needLbl.text = string.Format("{0}/{1}", curTokenAmount, price2);
+        this.needLbl.text = string.Format("{0}/{1}", curTokenAmount, price);
 
         // The "enough" sprite shows once owned tokens reach the price, equality included.
-        if (curTokenAmount >= price2)
+        if (curTokenAmount >= price)
         {
             buyBtnSpr.spriteName = UIPosScalesAndNGUIAtlas.Instance.attributeUpgradeBuyBtnEnoughSpriteName;
         }

@@ -181,7 +181,7 @@ namespace PClient
 		public Task<TaskResult> ResetUserField(string key,string value)
 		{
 			if (string.IsNullOrEmpty(value) || ParseUser.CurrentUser == null || !ParseUser.CurrentUser.IsAuthenticated || (ParseUser.CurrentUser.ContainsKey(key) && value.Equals(ParseUser.CurrentUser[key]))) {
-				return Task.FromResult(TaskResult.IsFaulted);;
+				return Task.FromResult(TaskResult.IsFaulted);
 			}
 			
 			ParseUser.CurrentUser[key] = value;

@@ -168,7 +168,7 @@ namespace PClient
         {
             Debug.Log("OnGetCountryCode");
             if (puserHandle.HasLoggin) {
-                ParseUser.CurrentUser["Country"] = country.Country_Code; ;
+                ParseUser.CurrentUser["Country"] = country.Country_Code;
 				ParseUser.CurrentUser.SaveAsync();
             }  
         }

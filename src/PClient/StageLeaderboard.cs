@@ -171,8 +171,7 @@ namespace PClient
 							}
 							else
 							{
-								var scoreList = t.Result;
-								return scoreList;
+								return t.Result;
 							}
 				
 							return null;
